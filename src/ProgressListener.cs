@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+
+namespace NiconicoIDExtractor
+{
+    /// <summary>
+    /// Progress state for ProgressDialog; each changed value raises PropertyChanged with the
+    /// property name.
+    /// </summary>
+    class ProgressListener : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public int ProgressMin
+        {
+            get { return progressMin; }
+            set { SetProperty(ref progressMin, value); }
+        }
+        public int ProgressMax
+        {
+            get { return progressMax; }
+            set { SetProperty(ref progressMax, value); }
+        }
+
+        public string ProgressStatus
+        {
+            get { return progressStatus; }
+            set { SetProperty(ref progressStatus, value); }
+        }
+        public string ProgressPercent
+        {
+            get { return progressPercent; }
+            set { SetProperty(ref progressPercent, value); }
+        }
+        public int ProgressCurrent
+        {
+            get { return progressCurrent; }
+            set
+            {
+                SetProperty(ref progressCurrent, value);
+                // The range counts both ends, so with min 0 and max 100 a current of 100 gives
+                // 100/101 and shows "99%".
+                var range = ProgressMax - ProgressMin + 1;
+                ProgressPercent = string.Format("{0}%", (int)(1.0 * value / range * 100));
+            }
+        }
+
+        private int progressMin = 0;
+        private int progressMax = 100;
+        private int progressCurrent = 0;
+        private string progressStatus = "";
+        private string progressPercent = "0%";
+
+        private bool SetProperty<T>(ref T field, T value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value)) return false;
+            field = value;
+            OnPropertyChanged(propertyName);
+            // A 1 ms pause after each change gives the UI thread room to repaint between rapid
+            // updates.
+            System.Threading.Thread.Sleep(1);
+            return true;
+        }
+
+        private void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = "")
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
