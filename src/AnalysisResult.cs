@@ -5,7 +5,7 @@ namespace NiconicoIDExtractor
     /// <summary>
     /// One extracted video ID with an optional title.
     /// </summary>
-    public class AnalysisResult : TextPasser
+    public class AnalysisResult : ITextParser
     {
         public static readonly String ID_HEADER = "<niconico_id>";
         public static readonly String TITLE_HEADER = "<niconico_title>";
@@ -33,7 +33,12 @@ namespace NiconicoIDExtractor
         public bool buttonVisiblity { get; set; }
         public bool titleBisiblity { get; set; }
 
-        String TextPasser.GetText()
+        String ITextParser.GetText()
+        {
+            return this.id;
+        }
+
+        String ITextParser.GetSaveText()
         {
             return this.id;
         }

@@ -15,6 +15,7 @@ namespace NiconicoIDExtractor
         public static readonly string PARAGRAPH_HEADER = "<paragraph_header>";
         public static readonly string CONTENT_HEADER = "<content_header>";
         public static readonly string DETAIL_HEADER = "<detail_header>";
+        public static readonly string PARAGRAPH_ID_HEADER = "<paragraph_id_header>";
 
         public List<ParagraphData> paragraphList = new List<ParagraphData>();
 

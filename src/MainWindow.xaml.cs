@@ -27,6 +27,115 @@ namespace NiconicoIDExtractor
         //  クレジット文字列保存用
         CreditParagraphData creditParagraphData = new CreditParagraphData();
 
+        //  動画情報を取得する
+        public bool ExtractWithConnect
+        {
+            get => connectCheckBox.IsChecked == true;
+            set => connectCheckBox.IsChecked = value;
+        }
+
+        //  無効なIDを含めない
+        public bool IsIgnoreErrorId
+        {
+            get => isIgnoreErrorId.IsChecked == true;
+            set => isIgnoreErrorId.IsChecked = value;
+        }
+
+        public bool UseOtherCreditTextFormat { get; set; }
+        public bool IsOutputDefaultParagraphId { get; set; }
+        public string OtherIdParagraphName { get; set; }
+        public bool IsSkipInfix { get; set; }
+
+        //  段落の選択肢(この版の段落はIDを持たないので既定の一つだけ)
+        public Dictionary<string, string> ParagraphDictionary { get; } = new Dictionary<string, string>()
+        {
+            { AnalysisResultStackPanel.DEFAULT_COMBO_BOX_ID, AnalysisResultStackPanel.DEFAULT_COMBO_BOX_CONTENT },
+        };
+
+        //  IDライブラリ
+        public static List<LibraryData> IdLibraryList { get; } = new List<LibraryData>();
+
+        public static void AddIdLibraryList(LibraryData data)
+        {
+            IdLibraryList.Add(data);
+        }
+
+        public static void SortIdLibraryList()
+        {
+            // Same order as the ID list.
+            IdLibraryList.Sort((a, b) => string.Compare(a.Id, b.Id));
+        }
+
+        public static LibraryData LibraryDataOf(string id)
+        {
+            return IdLibraryList.Find(data => data.Id == id);
+        }
+
+        public static LibraryData UpdateLibraryData(string id)
+        {
+            var data = LibraryData.NewLibraryDataFrom(id, true);
+            PutIdLibraryList(data);
+            return data;
+        }
+
+        public void UpdateIdListFrom(LibraryData data)
+        {
+            PutIdLibraryList(data);
+        }
+
+        // Replaces the entry of the same ID, or appends when there is none.
+        private static void PutIdLibraryList(LibraryData data)
+        {
+            var index = IdLibraryList.FindIndex(item => item.Id == data.Id);
+            if (index != -1)
+            {
+                IdLibraryList[index] = data;
+            }
+            else
+            {
+                AddIdLibraryList(data);
+            }
+        }
+
+        public void UpdateLibraryDataFrom(AnalysisResultStackPanel row)
+        {
+            var data = LibraryDataOf(row.idBox.Text);
+            if (data == null)
+            {
+                data = new LibraryData() { Id = row.idBox.Text };
+                AddIdLibraryList(data);
+            }
+            data.CreditData = new Utility.CreditData() { Text = row.titleTextBox.Text, Author = row.authorTextBox.Text };
+            data.LastTitleUpdateTime = row.lastUpdate;
+            data.IsOutput = row.isOutputCheckBox.IsChecked == true;
+            if (row.paragraphComboBox.SelectedItem != null)
+            {
+                data.ParagraphId = row.paragraphComboBox.SelectedId();
+            }
+        }
+
+        //  保存されたウィンドウの大きさと位置("w,h"、"l,t"、"True"/"False")を読む
+        public static void LoadWindowSize(ref WindowSettingData data, string sizeKey, string posKey, string maximizedKey)
+        {
+            var settings = ConfigurationManager.AppSettings;
+            if (settings[sizeKey] is string size)
+            {
+                var values = size.Split(',');
+                data.width = double.Parse(values[0]);
+                data.height = double.Parse(values[1]);
+            }
+            if (settings[posKey] is string position)
+            {
+                var values = position.Split(',');
+                data.left = double.Parse(values[0]);
+                data.top = double.Parse(values[1]);
+            }
+            if (settings[maximizedKey] is string isMaximized)
+            {
+                data.isMaximized = bool.Parse(isMaximized);
+            }
+        }
+
         public MainWindow()
         {
             InitializeComponent();

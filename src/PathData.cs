@@ -8,7 +8,7 @@ namespace NiconicoIDExtractor
     /// <summary>
     /// A dropped file or folder path together with display state.
     /// </summary>
-    class PathData : TextPasser
+    class PathData : ITextParser
     {
         public PathData(String path)
         {
@@ -45,7 +45,12 @@ namespace NiconicoIDExtractor
 
         public SolidColorBrush backgroundColor { get; set; }
 
-        String TextPasser.GetText()
+        String ITextParser.GetText()
+        {
+            return this.path;
+        }
+
+        String ITextParser.GetSaveText()
         {
             return this.path;
         }

@@ -8,21 +8,28 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Microsoft.Win32;
-using Microsoft.WindowsAPICodePack.Shell;
 using Hnx8.ReadJEnc;
 using System.IO;
 
 namespace NiconicoIDExtractor{
-	public interface TextPasser{
+	public interface ITextParser{
 		string GetText();
+		string GetSaveText();
 	}
 	public class Utility{
 		private static readonly string defaultIdPattern = @"(im|nc|sm|td)[1-9]\d{0,11}";
 		public static readonly string errorMessageHeader = "connection error: ";
 		public static string URLCheckDefaultText { get => "クリックでタイトルを取得"; }
 		public static string idPattern = defaultIdPattern;
+		public static readonly string SEPARATOR = AnalysisResult.SEPARATOR;
+		public static string TitleUpdateText { get => "クリックでタイトルを更新"; }
+		public class CreditData{
+			public string Text { get; set; }
+			public string Author { get; set; }
+		}
+		static Utility() { System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance); }
 		public void SetIdPattern(string pattern) { idPattern = pattern; }
-		public static string CreateSaveTextFrom<T>(ListBox listBox) where T : TextPasser
+		public static string CreateSaveTextFrom<T>(ListBox listBox) where T : ITextParser
 		{
 			string returnValue = string.Empty;
 			foreach (T item in listBox.Items)
@@ -119,7 +126,12 @@ namespace NiconicoIDExtractor{
 
 			return idList;
 		}
-		public static List<string> CheckId(string text)
+		// The IDs whose number has from minLength to maxLength digits.
+		public static List<string> CheckId(string text, int minLength, int maxLength)
+		{
+			return CheckId(text, $@"(im|nc|sm|td)[1-9]\d{{{minLength - 1},{maxLength - 1}}}");
+		}
+		public static List<string> CheckId(string text, string pattern = null)
 		{
 			List<string> temporaryArray = new List<string>();
 			if (!string.IsNullOrEmpty(text))
@@ -162,7 +174,7 @@ namespace NiconicoIDExtractor{
 				foreach (string file in _values)
 				{
 					_decodeText = file.Replace("\0", "");
-					foreach (Match item in Regex.Matches(_decodeText, idPattern))
+					foreach (Match item in Regex.Matches(_decodeText, pattern ?? idPattern))
 					{
 						temporaryArray.Add(item.Value);
 					}
@@ -199,8 +211,33 @@ namespace NiconicoIDExtractor{
 			return htmlString;
 		}
 
+		public static string NewTitleUpdateTime()
+		{
+			return DateTime.Now.ToString("g");
+		}
+		public static string[] SplitDataOf(string text, string header)
+		{
+			return text.Split(new[] { header }, StringSplitOptions.None);
+		}
+		// The title as CreditTitleOf gives it and the author's name from the page's JSON-LD, from one read.
+		public static CreditData CreditOf(string id)
+		{
+			var credit = new CreditData() { Text = CreditTitleOf(id, out string html), Author = string.Empty };
+			Match script = Regex.Match(html, @"<script type=""application/ld\+json"">(.*?)</script>", RegexOptions.Singleline);
+			if (script.Success && JsonPerser.Parse(script.Groups[1].Value).TryGetValue("author", out object author)
+				&& author is Dictionary<string, object> authorData && authorData.TryGetValue("name", out object name))
+			{
+				credit.Author = name as string ?? string.Empty;
+			}
+			return credit;
+		}
 		public static string CreditTitleOf(string id)
 		{
+			return CreditTitleOf(id, out _);
+		}
+		static string CreditTitleOf(string id, out string titleTag)
+		{
+			titleTag = string.Empty;
 			string url = string.Empty;
 			// The first prefix found wins, in this order.
 			if (id.Contains("sm")){ url = "https://www.nicovideo.jp/watch/" + id; }
@@ -210,7 +247,7 @@ namespace NiconicoIDExtractor{
 
 			if (!string.IsNullOrEmpty(url))
 			{
-				string titleTag = Utility.HtmlOf(url);
+				titleTag = Utility.HtmlOf(url);
 				// The greedy capture keeps everything before the last " - ". For example, "A - B -
 				// X" gives "A - B".
 				foreach (Match match in Regex.Matches(titleTag, @"<title>(.*) - .*</title>"))
