@@ -21,6 +21,8 @@ namespace NiconicoIDExtractor{
 		public static readonly string errorMessageHeader = "connection error: ";
 		public static string URLCheckDefaultText { get => "クリックでタイトルを取得"; }
 		public static string idPattern = defaultIdPattern;
+		// The start of the niconico page addresses; a test points it at a folder of its own pages.
+		public static string urlHeader = "https://";
 		public static readonly string SEPARATOR = AnalysisResult.SEPARATOR;
 		public static string TitleUpdateText { get => "クリックでタイトルを更新"; }
 		public class CreditData{
@@ -240,10 +242,10 @@ namespace NiconicoIDExtractor{
 			titleTag = string.Empty;
 			string url = string.Empty;
 			// The first prefix found wins, in this order.
-			if (id.Contains("sm")){ url = "https://www.nicovideo.jp/watch/" + id; }
-			else if (id.Contains("im")){ url = "https://seiga.nicovideo.jp/seiga/" + id; }
-			else if (id.Contains("nc")){ url = "https://commons.nicovideo.jp/material/" + id; }
-			else if (id.Contains("td")){ url = "https://3d.nicovideo.jp/works/" + id; }
+			if (id.Contains("sm")){ url = urlHeader + "www.nicovideo.jp/watch/" + id; }
+			else if (id.Contains("im")){ url = urlHeader + "seiga.nicovideo.jp/seiga/" + id; }
+			else if (id.Contains("nc")){ url = urlHeader + "commons.nicovideo.jp/material/" + id; }
+			else if (id.Contains("td")){ url = urlHeader + "3d.nicovideo.jp/works/" + id; }
 
 			if (!string.IsNullOrEmpty(url))
 			{
