@@ -648,6 +648,8 @@ namespace NiconicoIDExtractor
             {
                 AddAnalysisTargetListBoxItem(dragPath);
             }
+            // A drop on the list box would otherwise bubble to the panel and add the paths again.
+            e.Handled = true;
         }
 
         /// <summary>
@@ -725,7 +727,8 @@ namespace NiconicoIDExtractor
                 if (isCreateWithTitle.IsChecked == true)
                 {
                     //  無効なIDの場合はクレジットに含めない
-                    if (isIgnoreErrorId.IsChecked == true && data.title.Contains(Utility.errorMessageHeader))
+                    //  タイトル未取得のIDは無効ではない(タイトルは空で出力する)
+                    if (isIgnoreErrorId.IsChecked == true && data.title?.Contains(Utility.errorMessageHeader) == true)
                         continue;
 
                     titleText = data.title;
