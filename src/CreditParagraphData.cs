@@ -301,9 +301,17 @@ namespace NiconicoIDExtractor
                     return grid;
                 }
                 // Assigning null discards the cached grid, so the next get rebuilds it from
-                // contentList.
+                // contentList. The old list box lets go of the cached entry grids first, because an
+                // element can belong to only one list box.
                 set
                 {
+                    if (this.grid != null)
+                    {
+                        foreach (var child in this.grid.Children)
+                        {
+                            if (child is ListBox box) box.Items.Clear();
+                        }
+                    }
                     this.grid = value;
                 }
             }
