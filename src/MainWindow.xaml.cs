@@ -509,8 +509,8 @@ namespace NiconicoIDExtractor
         /// <param name="e"></param>
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            // The "not analysed" placeholder is non-empty, so it can also be written to the file.
-            if (!string.IsNullOrEmpty(contentTreeText.Text))
+            // The box is disabled while it shows the "not analysed" placeholder, which is not saved.
+            if (contentTreeText.IsEnabled && !string.IsNullOrEmpty(contentTreeText.Text))
             {
                 using (CommonOpenFileDialog dialog = new CommonOpenFileDialog()
                 {
@@ -571,10 +571,15 @@ namespace NiconicoIDExtractor
 
         private void DeleteSelectedItems(ref ListBox listBox, KeyEventArgs e, bool isUpdate)
         {
-            // Recomputing after deleting from idListBox rebuilds the list from analysisIdList, so
-            // items deleted there come back unless they are also excluded.
+            // Recomputing rebuilds the list from analysisIdList, so IDs deleted from idListBox are
+            // also taken out of analysisIdList; otherwise they would come back.
+            var selectedIds = listBox.SelectedItems.OfType<AnalysisResult>().Select(data => data.id).ToList();
             if (Utility.DeleteSelectedItems(ref listBox, e) && isUpdate)
             {
+                if (listBox == idListBox)
+                {
+                    analysisIdList.RemoveAll(data => selectedIds.Contains(data.id));
+                }
                 UpdateAnalysisIdList();
             }
         }
