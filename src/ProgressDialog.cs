@@ -29,6 +29,10 @@ namespace NiconicoIDExtractor
         private readonly BackgroundWorker worker = new BackgroundWorker();
         private readonly CancellationTokenSource cancelToken = new();
         public bool IsCanceled { get; set; }
+        /// <summary>
+        /// The exception the action threw, or null when the work ended without one.
+        /// </summary>
+        public Exception Error { get; private set; }
         private Action action;
         internal ProgressListener progressListener;
 
@@ -83,10 +87,12 @@ namespace NiconicoIDExtractor
         }
 
         /// <summary>
-        /// Runs back on the UI thread once the action finishes, whether it failed or not.
+        /// Runs back on the UI thread once the action finishes, whether it failed or not; a
+        /// failure is kept in Error for the caller.
         /// </summary>
         private void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            Error = e.Error;
             Close();
         }
         private void Cancel_Click(object sender, EventArgs eventArgs)

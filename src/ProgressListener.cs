@@ -39,10 +39,9 @@ namespace NiconicoIDExtractor
             set
             {
                 SetProperty(ref progressCurrent, value);
-                // The range counts both ends, so with min 0 and max 100 a current of 100 gives
-                // 100/101 and shows "99%".
-                var range = ProgressMax - ProgressMin + 1;
-                ProgressPercent = string.Format("{0}%", (int)(1.0 * value / range * 100));
+                // The share of the range from the minimum, so the maximum shows "100%".
+                var range = ProgressMax - ProgressMin;
+                ProgressPercent = string.Format("{0}%", (int)(1.0 * (value - ProgressMin) / range * 100));
             }
         }
 

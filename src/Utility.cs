@@ -193,7 +193,7 @@ namespace NiconicoIDExtractor{
 		}
 		public static string HtmlOf(string url)
 		{
-			WebClient client = new WebClient();
+			using WebClient client = new WebClient();
 			String htmlString = string.Empty;
 			try
 			{
